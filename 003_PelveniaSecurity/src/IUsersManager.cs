@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Pelvenia.Common.Model.Security;
+using Pelvenia.Common.Security.Model;
 
 namespace Pelvenia.Security
 {

@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IdentityModel.Claims;
 using System.IdentityModel.Policy;
+using System.IdentityModel.Tokens;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Security;
 using System.Security.Principal;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Web;
 using System.Text;
 using System.Threading;
@@ -18,8 +20,8 @@ namespace Example
 {
     /// <summary>
     /// Serves one WCF web operation on 127.0.0.1 and, inside it, does the part of WCF that Mono's
-    /// WebServiceHost leaves out: it evaluates PelveniaAuthorizationPolicy and calls
-    /// PelveniaUserNameValidator.
+    /// WebServiceHost leaves out: it gives the client's address, evaluates PelveniaAuthorizationPolicy
+    /// and calls PelveniaUserNameValidator.
     /// </summary>
     public static class PolicyHost
     {
@@ -63,6 +65,15 @@ namespace Example
             var text = new StringBuilder();
             var context = new HostEvaluationContext();
             if (ClientIdentity != null) context.Properties["Identities"] = new List<IIdentity> { ClientIdentity };
+            var properties = OperationContext.Current.IncomingMessageProperties;
+            if (!properties.ContainsKey(RemoteEndpointMessageProperty.Name))
+            {
+                // WCF's HTTP transport gives the client's address; Mono's leaves it in its HttpListenerContext.
+                object request = OperationContext.Current.RequestContext;
+                foreach (var name in new[] { "Context", "Source" }) request = request.GetType().GetProperty(name).GetValue(request);
+                var remote = ((HttpListenerContext)request).Request.RemoteEndPoint;
+                properties[RemoteEndpointMessageProperty.Name] = new RemoteEndpointMessageProperty(remote.Address.ToString(), remote.Port);
+            }
             object state = null;
             try
             {
@@ -79,7 +90,7 @@ namespace Example
                     text.AppendLine("validator: " + Thread.CurrentPrincipal.Identity.Name);
                 }
             }
-            catch (SecurityException e)
+            catch (Exception e) when (e is SecurityException || e is SecurityTokenException)
             {
                 text.AppendLine("refused: " + e.GetType().Name);
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IdentityModel.Tokens;
 using System.Linq;
 using System.Net;
 using System.Security.Principal;
@@ -51,11 +52,24 @@ namespace Pelvenia.Tests
         public void PolicyRefusesBruteForcingHostsAndCountsTheirBadTokens()
         {
             AddAdministrator("liam", "pw");
-            for (int i = 0; i < 10; i++) PelveniaSecurity.IncreaseFailedLogin("forwarded-host", "guess" + i);
+            for (int i = 0; i < 10; i++) PelveniaSecurity.IncreaseFailedLogin("127.0.0.1", "guess" + i);
 
             Assert.Contains("name: Anonymous", PolicyHost.Get("?authToken=unknown", null, Headers("X-Forwarded-For", "forwarded-host")));
-            Assert.True(PelveniaSecurity.IsBruteForcing("forwarded-host"));
-            Assert.Contains("refused: SecurityException", PolicyHost.Get("?authToken=unknown", null, Headers("X-Forwarded-For", "forwarded-host")));
+            Assert.True(PelveniaSecurity.IsBruteForcing("127.0.0.1"));
+            // The forwarded-for header is the client's to set: another value, or none, is still this host.
+            Assert.Contains("refused: SecurityException", PolicyHost.Get("?authToken=unknown", null, Headers("X-Forwarded-For", "other-host")));
+            Assert.Contains("refused: SecurityException", PolicyHost.Get("", null));
+        }
+
+        [Fact]
+        public void PolicyCountsABadTokenFromTheBasicHeader()
+        {
+            AddAdministrator("lena", "pw");
+            for (int i = 0; i < 10; i++) PelveniaSecurity.IncreaseFailedLogin("127.0.0.1", "guess" + i);
+
+            var basic = Convert.ToBase64String(Encoding.UTF8.GetBytes("any:unknown"));
+            Assert.Contains("name: Token", PolicyHost.Get("", new GenericIdentity("Token"), Headers("Authorization", "Basic " + basic)));
+            Assert.True(PelveniaSecurity.IsBruteForcing("127.0.0.1"));
         }
 
         [Fact]
@@ -71,6 +85,8 @@ namespace Pelvenia.Tests
             validator.Validate("mia", "pw");
             Assert.Equal("mia", Thread.CurrentPrincipal.Identity.Name);
             Assert.Throws<ArgumentNullException>(() => validator.Validate(null, "pw"));
+            Assert.Throws<SecurityTokenException>(() => validator.Validate("mia", "bad"));
+            Assert.Throws<SecurityTokenException>(() => validator.Validate("Token", "unknown"));
         }
 
         [Fact]

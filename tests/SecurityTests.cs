@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Principal;
+using System.Threading.Tasks;
 using Pelvenia.Common.Security.Model;
 using Pelvenia.Security;
 using Xunit;
@@ -143,10 +144,13 @@ namespace Pelvenia.Tests
         {
             var file = Store.Configure();
             PelveniaSecurity.AddOrUpdateUser(NewUser("hank"));
+            PelveniaSecurity.SetUserPassword("hank", "pw");
+            Assert.True(PelveniaSecurity.VerifyCredentials("hank", "pw").IsAuthenticated);
             PelveniaSecurity.DeleteUser("HANK");
 
             Assert.Empty(PelveniaSecurity.GetUsers());
             Assert.Empty(Store.Saved(file).Element("Users").Elements());
+            Assert.False(PelveniaSecurity.VerifyCredentials("hank", "pw").IsAuthenticated);
         }
 
         [Fact]
@@ -178,6 +182,11 @@ namespace Pelvenia.Tests
             manager._failedAttempts["old-host"][0].AttemptTimestamp = DateTimeOffset.Now.AddMinutes(-2);
             Assert.False(manager.IsBruteForcing("old-host"));
             Assert.Equal(10, manager._failedAttempts["old-host"].Count);
+
+            // Failures from one host at once are all counted.
+            manager = new BruteForceManager();
+            Parallel.For(0, 2000, i => { manager.IncreaseFailedLogin("busy-host", "guess" + i); manager.IsBruteForcing("busy-host"); });
+            Assert.Equal(2000, manager._failedAttempts["busy-host"].Count);
         }
 
         [Fact]

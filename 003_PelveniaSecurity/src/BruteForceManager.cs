@@ -22,54 +22,59 @@ namespace Pelvenia.Security
 
         public Boolean IsBruteForcing(String reqHost)
         {
-
-            if (_failedAttempts.ContainsKey(reqHost))
+            lock (_failedAttempts)
             {
-                var expired = _failedAttempts[reqHost].Where(fa => fa.AttemptTimestamp < DateTimeOffset.Now.AddMinutes(-1)).ToList();
-
-                if (expired.Any())
+                if (_failedAttempts.ContainsKey(reqHost))
                 {
-                    foreach (var item in expired)
+                    var expired = _failedAttempts[reqHost].Where(fa => fa.AttemptTimestamp < DateTimeOffset.Now.AddMinutes(-1)).ToList();
+
+                    if (expired.Any())
                     {
-                        _failedAttempts[reqHost].Remove(item);
+                        foreach (var item in expired)
+                        {
+                            _failedAttempts[reqHost].Remove(item);
+                        }
+                    }
+
+                    var failedAttempts = _failedAttempts[reqHost];
+
+                    if (failedAttempts.Any())
+                    {
+                        if (failedAttempts.Count() > 10) // More than 10 attempts in less than 1 mn
+                            return true;
+                    }
+                    else
+                    {
+                        List<FailedAttempt> val = null;
+                        _failedAttempts.TryRemove(reqHost, out val);
                     }
                 }
 
-                var failedAttempts = _failedAttempts[reqHost];
-
-                if (failedAttempts.Any())
-                {
-                    if (failedAttempts.Count() > 10) // More than 10 attempts in less than 1 mn
-                        return true;
-                }
-                else
-                {
-                    List<FailedAttempt> val = null;
-                    _failedAttempts.TryRemove(reqHost, out val);
-                }
+                return false;
             }
-
-            return false;
         }
 
         public void IncreaseFailedLogin(String reqHost, String tokenOrPassword)
         {
-            if (_failedAttempts.ContainsKey(reqHost))
+            lock (_failedAttempts)
             {
-                var failedAttemps = _failedAttempts[reqHost];
-                var existingAttempt = failedAttemps.Where(fa => fa.TokenOrPassword == tokenOrPassword).FirstOrDefault();
-                if (existingAttempt != null)
+                if (_failedAttempts.ContainsKey(reqHost))
                 {
-                    existingAttempt.AttemptTimestamp = DateTimeOffset.Now;
+                    var failedAttemps = _failedAttempts[reqHost];
+                    var existingAttempt = failedAttemps.Where(fa => fa.TokenOrPassword == tokenOrPassword).FirstOrDefault();
+                    if (existingAttempt != null)
+                    {
+                        existingAttempt.AttemptTimestamp = DateTimeOffset.Now;
+                    }
+                    else
+                    {
+                        failedAttemps.Add(new FailedAttempt { TokenOrPassword = tokenOrPassword, AttemptTimestamp = DateTimeOffset.Now });
+                    }
                 }
                 else
                 {
-                    failedAttemps.Add(new FailedAttempt { TokenOrPassword = tokenOrPassword, AttemptTimestamp = DateTimeOffset.Now });
+                    _failedAttempts[reqHost] = new List<FailedAttempt> { new FailedAttempt { TokenOrPassword = tokenOrPassword, AttemptTimestamp = DateTimeOffset.Now } };
                 }
-            }
-            else
-            {
-                _failedAttempts[reqHost] = new List<FailedAttempt> { new FailedAttempt { TokenOrPassword = tokenOrPassword, AttemptTimestamp = DateTimeOffset.Now } };
             }
         }
     }

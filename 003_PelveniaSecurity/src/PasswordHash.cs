@@ -19,9 +19,11 @@ namespace Pelvenia.Security
         public static string CreateHash(string password, out string saltstr, out string hashstr)
         {
             // Generate a random salt
-            RNGCryptoServiceProvider csprng = new RNGCryptoServiceProvider();
             var salt = new byte[SaltLength];
-            csprng.GetBytes(salt);
+            using (RNGCryptoServiceProvider csprng = new RNGCryptoServiceProvider())
+            {
+                csprng.GetBytes(salt);
+            }
 
             byte[] newhash = PBKDF2(password, salt, PBKDF2Iterations, HashLength);
 
@@ -69,8 +71,10 @@ namespace Pelvenia.Security
 
         private static byte[] PBKDF2(string password, byte[] salt, int iterations, int outputBytes)
         {
-            var pbkdf2 = new Rfc2898DeriveBytes(password, salt) { IterationCount = iterations };
-            return pbkdf2.GetBytes(outputBytes);
+            using (var pbkdf2 = new Rfc2898DeriveBytes(password, salt) { IterationCount = iterations })
+            {
+                return pbkdf2.GetBytes(outputBytes);
+            }
         }
 
     }

@@ -5,6 +5,8 @@ using System.IdentityModel.Claims;
 using System.IdentityModel.Policy;
 using System.Security;
 using System.Security.Principal;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Web;
 using System.Text;
 
@@ -50,7 +52,7 @@ namespace Pelvenia.Security
                     authToken = WebOperationContext.Current.IncomingRequest.UriTemplateMatch.QueryParameters["authToken"];
                 }
 
-                string sourceIP = WebOperationContext.Current.IncomingRequest.Headers["X-Forwarded-For"];
+                string sourceIP = ((RemoteEndpointMessageProperty)OperationContext.Current.IncomingMessageProperties[RemoteEndpointMessageProperty.Name]).Address;
                 if(!string.IsNullOrEmpty(sourceIP))
                 {
                     if(PelveniaSecurity.IsBruteForcing(sourceIP))
@@ -79,8 +81,8 @@ namespace Pelvenia.Security
 
                 PelveniaPrincipal principal = PelveniaPrincipal.GetOrCreateCachedPelveniaPrincipal(clientIdentity, authToken, false);
                 
-                // Track bad credentials
-                if (!string.IsNullOrEmpty(authToken) && !string.IsNullOrEmpty(sourceIP) && principal.Identity.Name == "Anonymous")
+                // Track bad credentials: a token that named no user
+                if (!string.IsNullOrEmpty(authToken) && !string.IsNullOrEmpty(sourceIP) && principal.Identity.AuthenticationType != "Token")
                 {
                     PelveniaSecurity.IncreaseFailedLogin(sourceIP, authToken);
                 }

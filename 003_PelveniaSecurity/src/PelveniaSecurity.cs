@@ -211,8 +211,8 @@ namespace Pelvenia.Security
 
                 GeneratePermToken(userInformation);
 
-                SetUserPassword(userInformation.Username, userInformation.PermToken);
                 AddOrUpdateUser(userInformation);
+                SetUserPassword(userInformation.Username, userInformation.PermToken);
             }
             return userInformation;
         }
@@ -221,7 +221,7 @@ namespace Pelvenia.Security
         {
             ExtendedUserInformation userData = new ExtendedUserInformation();
 
-            if (passwordPool.ContainsKey(username))
+            if (username != null && passwordPool.ContainsKey(username))
             {
                 if (password == passwordPool[username])
                 {
@@ -322,6 +322,7 @@ namespace Pelvenia.Security
         {
             UserManager.DeleteUser(username);
             StoreManager.Save();
+            passwordPool.Clear();
         }
 
         public static Boolean IsBruteForcing(String reqHost)

@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.IdentityModel.Selectors;
+using System.IdentityModel.Tokens;
 using System.Security.Principal;
 using System.Threading;
 
@@ -40,6 +41,10 @@ namespace Pelvenia.Security
             if (ei != null && ei.IsAuthenticated)
             {
                 Thread.CurrentPrincipal = PelveniaPrincipal.GetOrCreateCachedPelveniaPrincipal(new GenericIdentity(ei.Username, authenticationMethod), string.Empty, false);
+            }
+            else
+            {
+                throw new SecurityTokenException("Invalid username or password");
             }
         }
     }

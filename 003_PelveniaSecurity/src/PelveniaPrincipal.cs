@@ -102,7 +102,7 @@ namespace Pelvenia.Security
 
                 if (forceServiceAccount)
                 {
-                    cachedPrincipal = _cachedPrincipal.FirstOrDefault(c => c.ForceServiceAccount && c.AuthToken == authToken && c.Identity?.Name == identity?.Name);
+                    cachedPrincipal = _cachedPrincipal.FirstOrDefault(c => c.ForceServiceAccount);
                 }
 
                 if (cachedPrincipal == null)

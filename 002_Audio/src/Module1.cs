@@ -8,182 +8,182 @@ internal partial class Module1
 		return int.MaxValue;
 	}
 
-	internal unsafe static void FreeBlock(BlockRef* r)
+	internal unsafe static void FreeBlock(BlockRef* block)
 	{
-		bei(r);
+		bei(block);
 	}
 
 	[SpecialName]
-	internal unsafe static BlockRef* AssignPointer(BlockRef* r, BlockRef* @as)
+	internal unsafe static BlockRef* AssignPointer(BlockRef* block, BlockRef* source)
 	{
-		beh(r, @as);
-		return r;
+		beh(block, source);
+		return block;
 	}
 
-	internal unsafe static void* AllocateBlock(uint r)
+	internal unsafe static void* AllocateBlock(uint size)
 	{
-		return atq(r);
+		return AllocateHeapBlock(size);
 	}
 
-	internal static uint Identity(uint r)
+	internal static uint Identity(uint value)
 	{
-		return r;
+		return value;
 	}
 
-	internal unsafe static void Touch(NodeRef* r)
+	internal unsafe static void Touch(NodeRef* node)
 	{
 	}
 
-	internal unsafe static void Bind(NodeRef* r, AllocatorRef* @as)
+	internal unsafe static void Bind(NodeRef* node, AllocatorRef* allocator)
 	{
 	}
 
 	/// <summary>
 	/// A null source stores 0 rather than reading through it.
 	/// </summary>
-	internal unsafe static void CopyFirst(PairRef* r, SourceRef* @as)
+	internal unsafe static void CopyFirst(PairRef* pair, SourceRef* source)
 	{
-		if (@as == null)
+		if (source == null)
 		{
-			*(int*)r = 0;
+			*(int*)pair = 0;
 		}
 		else
 		{
-			*(int*)r = *(int*)@as;
+			*(int*)pair = *(int*)source;
 		}
 	}
 
-	internal unsafe static MapRef* Compose(MapRef* r, AllocatorRef* @as, NodeRef* by)
+	internal unsafe static MapRef* Compose(MapRef* map, AllocatorRef* allocator, NodeRef* node)
 	{
-		return r;
+		return map;
 	}
 
-	internal unsafe static void Settle(MapRef* r)
+	internal unsafe static void Settle(MapRef* map)
 	{
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsEmpty(VectorBase* r)
+	internal unsafe static bool IsEmpty(VectorBase* vector)
 	{
-		return *(int*)r == *(int*)((byte*)r + 4);
+		return *(int*)vector == *(int*)((byte*)vector + 4);
 	}
 
-	internal unsafe static ObjectRef** GetEnd(VectorBase* r)
+	internal unsafe static ObjectRef** GetEnd(VectorBase* vector)
 	{
-		return *(ObjectRef***)((byte*)r + 4);
+		return *(ObjectRef***)((byte*)vector + 4);
 	}
 
-	internal unsafe static ObjectRef** GetBegin(VectorBase* r)
+	internal unsafe static ObjectRef** GetBegin(VectorBase* vector)
 	{
-		return *(ObjectRef***)r;
+		return *(ObjectRef***)vector;
 	}
 
 	/// <summary>
 	/// Empties the vector by moving end back to begin, leaving the storage and capacity in place.
 	/// </summary>
-	internal unsafe static void ResetEnd(VectorBase* r)
+	internal unsafe static void ResetEnd(VectorBase* vector)
 	{
-		*(int*)((byte*)r + 4) = *(int*)r;
+		*(int*)((byte*)vector + 4) = *(int*)vector;
 	}
 
-	internal unsafe static void SetBuffer(VectorBase* r, ObjectRef** @as)
+	internal unsafe static void SetBuffer(VectorBase* vector, ObjectRef** buffer)
 	{
-		aqo(r, @as);
+		aqo(vector, buffer);
 	}
 
-	internal unsafe static void ClearStorage(VectorBase* r)
+	internal unsafe static void ClearStorage(VectorBase* vector)
 	{
-		ara(r);
+		ara(vector);
 	}
 
-	internal unsafe static VectorBase* InitEmptyVector(VectorBase* r)
+	internal unsafe static VectorBase* InitEmptyVector(VectorBase* vector)
 	{
-		*(int*)r = 0;
-		*(int*)((byte*)r + 4) = 0;
-		*(int*)((byte*)r + 8) = 0;
-		return r;
+		*(int*)vector = 0;
+		*(int*)((byte*)vector + 4) = 0;
+		*(int*)((byte*)vector + 8) = 0;
+		return vector;
 	}
 
-	internal unsafe static sbyte* GetData(StringBase* r)
+	internal unsafe static sbyte* GetData(StringBase* str)
 	{
-		sbyte* array = (sbyte*)(void*)r;
-		if (*(uint*)((byte*)r + 20) >= 16u)
+		sbyte* array = (sbyte*)str;
+		if (*(uint*)((byte*)str + 20) >= 16u)
 		{
-			array = *(sbyte**)(void*)r;
+			array = *(sbyte**)str;
 		}
 		return array;
 	}
 
-	internal unsafe static StringBase* AssignString(StringBase* r, sbyte* @as)
+	internal unsafe static StringBase* AssignString(StringBase* str, sbyte* text)
 	{
-		sbyte* ptr = @as;
+		sbyte* ptr = text;
 		while (*ptr != 0)
 		{
 			ptr++;
 		}
-		int num = (int)(ptr - @as);
-		return arh(r, @as, (uint)num);
+		int length = (int)(ptr - text);
+		return arh(str, text, (uint)length);
 	}
 
-	internal unsafe static void Drop(MapBase* r)
+	internal unsafe static void Drop(MapBase* map)
 	{
 	}
 
-	internal unsafe static void DropString(ShortString* r)
+	internal unsafe static void DropString(ShortString* str)
 	{
 	}
 
-	internal unsafe static SliceBase* AsSlice(VectorBase* r)
+	internal unsafe static SliceBase* AsSlice(VectorBase* vector)
 	{
-		return (SliceBase*)r;
+		return (SliceBase*)vector;
 	}
 
-	internal unsafe static void EraseRange(VectorBase* r, ObjectRef** @as, ObjectRef** by)
-	{
-	}
-
-	internal unsafe static void ReserveRange(VectorBase* r, ObjectRef** @as, ObjectRef** by)
+	internal unsafe static void EraseRange(VectorBase* vector, ObjectRef** first, ObjectRef** last)
 	{
 	}
 
-	internal unsafe static StringView* AsView(StringBase* r)
+	internal unsafe static void ReserveRange(VectorBase* vector, ObjectRef** first, ObjectRef** last)
 	{
-		return (StringView*)r;
+	}
+
+	internal unsafe static StringView* AsView(StringBase* str)
+	{
+		return (StringView*)str;
 	}
 
 	/// <summary>
 	/// Sets size 0 and capacity 15, the largest inline capacity, and writes the terminator into the
 	/// inline buffer.
 	/// </summary>
-	internal unsafe static void InitSmall(StringBase* r)
+	internal unsafe static void InitSmall(StringBase* str)
 	{
-		*(int*)((byte*)r + 16) = 0;
-		*(int*)((byte*)r + 20) = 15;
-		*(sbyte*)r = 0;
+		*(int*)((byte*)str + 16) = 0;
+		*(int*)((byte*)str + 20) = 15;
+		*(sbyte*)str = 0;
 	}
 
-	internal unsafe static StringBase* AssignCString(StringBase* r, sbyte* @as)
+	internal unsafe static StringBase* AssignCString(StringBase* str, sbyte* text)
 	{
-		sbyte* ptr = @as;
+		sbyte* ptr = text;
 		while (*ptr != 0)
 		{
 			ptr++;
 		}
-		return arf(r, @as, (uint)(int)(ptr - @as));
+		return arf(str, text, (uint)(int)(ptr - text));
 	}
 
-	internal unsafe static StringBase* AssignCStringTo(StringBase* r, sbyte* @as)
+	internal unsafe static StringBase* AssignCStringTo(StringBase* str, sbyte* text)
 	{
-		sbyte* ptr = @as;
+		sbyte* ptr = text;
 		while (*ptr != 0)
 		{
 			ptr++;
 		}
-		int num = (int)(ptr - @as);
-		return arh(r, @as, (uint)num);
+		int length = (int)(ptr - text);
+		return arh(str, text, (uint)length);
 	}
 
-	internal unsafe static void ResetRecord(ShortString.ShortStringRecord* r)
+	internal unsafe static void ResetRecord(ShortString.ShortStringRecord* record)
 	{
 	}
 
@@ -192,122 +192,122 @@ internal partial class Module1
 	/// 16 or more means offset 0 holds a pointer to heap data. Otherwise the characters sit inline
 	/// in the first 16 bytes.
 	/// </summary>
-	internal unsafe static sbyte* GetStringData(ShortString* r)
+	internal unsafe static sbyte* GetStringData(ShortString* str)
 	{
-		sbyte* array = (sbyte*)(void*)r;
-		if (*(uint*)((byte*)r + 20) >= 16u)
+		sbyte* array = (sbyte*)str;
+		if (*(uint*)((byte*)str + 20) >= 16u)
 		{
-			array = *(sbyte**)(void*)r;
+			array = *(sbyte**)str;
 		}
 		return array;
 	}
 
-	internal unsafe static sbyte* GetBufferPtr(ShortString* r)
+	internal unsafe static sbyte* GetBufferPtr(ShortString* str)
 	{
-		sbyte* array = (sbyte*)(void*)r;
-		if (*(uint*)((byte*)r + 20) >= 16u)
+		sbyte* array = (sbyte*)str;
+		if (*(uint*)((byte*)str + 20) >= 16u)
 		{
-			array = *(sbyte**)(void*)r;
+			array = *(sbyte**)str;
 		}
 		return array;
 	}
 
-	internal unsafe static SliceBase* AsSpan(SpanBase* r)
+	internal unsafe static SliceBase* AsSpan(SpanBase* span)
 	{
-		return (SliceBase*)r;
+		return (SliceBase*)span;
 	}
 
 	/// <summary>
 	/// On a tie the first pointer is returned.
 	/// </summary>
-	internal unsafe static uint* MaxRef(uint* r, uint* @as)
+	internal unsafe static uint* MaxRef(uint* left, uint* right)
 	{
-		if (*r >= *@as)
+		if (*left >= *right)
 		{
-			return r;
+			return left;
 		}
-		return @as;
+		return right;
 	}
 
-	internal unsafe static StringView* AsMapView(MapBase* r)
+	internal unsafe static StringView* AsMapView(MapBase* map)
 	{
-		return (StringView*)r;
+		return (StringView*)map;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsHeapAllocated(ShortString* r)
+	internal unsafe static bool IsHeapAllocated(ShortString* str)
 	{
-		return *(uint*)((byte*)r + 20) >= 16u;
+		return *(uint*)((byte*)str + 20) >= 16u;
 	}
 
-	internal unsafe static void CopyByte(sbyte* r, sbyte* @as)
+	internal unsafe static void CopyByte(sbyte* destination, sbyte* source)
 	{
-		*r = *@as;
+		*destination = *source;
 	}
 
-	internal unsafe static sbyte* CopyBytes(sbyte* r, sbyte* @as, uint by)
+	internal unsafe static sbyte* CopyBytes(sbyte* destination, sbyte* source, uint count)
 	{
-		return (sbyte*)ben(r, @as, by);
+		return (sbyte*)CopyMemoryBlock(destination, source, count);
 	}
 
-	internal unsafe static uint MeasureLength(sbyte* r)
+	internal unsafe static uint MeasureLength(sbyte* text)
 	{
-		sbyte* ptr = r;
+		sbyte* ptr = text;
 		while (*ptr != 0)
 		{
 			ptr++;
 		}
-		return (uint)(int)(ptr - r);
+		return (uint)(int)(ptr - text);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ContentEquals(StringBase* r, sbyte* @as)
+	internal unsafe static bool ContentEquals(StringBase* str, sbyte* text)
 	{
-		return EqualsCString(r, @as);
+		return EqualsCString(str, text);
 	}
 
-	internal unsafe static ObjectRef** AsSelf(ObjectRef** r)
+	internal unsafe static ObjectRef** AsSelf(ObjectRef** pointer)
 	{
-		return r;
+		return pointer;
 	}
 
-	internal unsafe static ObjectRef** AsBase(ObjectRef** r)
+	internal unsafe static ObjectRef** AsBase(ObjectRef** pointer)
 	{
-		return r;
+		return pointer;
 	}
 
-	internal unsafe static void CopyElement(SliceBase* r, ObjectRef** @as, ObjectRef** by)
+	internal unsafe static void CopyElement(SliceBase* slice, ObjectRef** destination, ObjectRef** source)
 	{
-		*(int*)(void*)@as = *(int*)(void*)by;
+		*(int*)destination = *(int*)source;
 	}
 
-	internal unsafe static SpanBase* InitWith(SpanBase* r, Allocator @as)
+	internal unsafe static SpanBase* InitWith(SpanBase* span, Allocator allocator)
 	{
-		*(int*)r = 0;
-		*(int*)((byte*)r + 4) = 0;
-		*(int*)((byte*)r + 8) = 0;
-		return r;
+		*(int*)span = 0;
+		*(int*)((byte*)span + 4) = 0;
+		*(int*)((byte*)span + 8) = 0;
+		return span;
 	}
 
-	internal unsafe static void Detach(ObjectRef** r, ObjectRef** @as, SliceBase* by)
-	{
-	}
-
-	internal unsafe static void ReleaseRef(sbyte** r)
+	internal unsafe static void Detach(ObjectRef** first, ObjectRef** last, SliceBase* slice)
 	{
 	}
 
-	internal unsafe static sbyte* Forward(sbyte* r)
+	internal unsafe static void ReleaseRef(sbyte** pointer)
 	{
-		return r;
 	}
 
-	internal unsafe static TripleBase* InitTriple(TripleBase* r)
+	internal unsafe static sbyte* Forward(sbyte* text)
 	{
-		*(int*)r = 0;
-		*(int*)((byte*)r + 4) = 0;
-		*(int*)((byte*)r + 8) = 0;
-		return r;
+		return text;
+	}
+
+	internal unsafe static TripleBase* InitTriple(TripleBase* triple)
+	{
+		*(int*)triple = 0;
+		*(int*)((byte*)triple + 4) = 0;
+		*(int*)((byte*)triple + 8) = 0;
+		return triple;
 	}
 
 	/// <summary>
@@ -316,64 +316,64 @@ internal partial class Module1
 	/// request of 20 against capacity 10 gives 20. If adding half would pass the 1073741823 element
 	/// limit, the request is returned as is.
 	/// </summary>
-	internal unsafe static uint GetGrowCapacity(VectorBase* r, uint @as)
+	internal unsafe static uint GetGrowCapacity(VectorBase* vector, uint requested)
 	{
-		uint num = (uint)(*(int*)((byte*)r + 8) - *(int*)r >> 2);
-		uint num2 = num >> 1;
+		uint capacity = (uint)(*(int*)((byte*)vector + 8) - *(int*)vector >> 2);
+		uint half = capacity >> 1;
 		// Checked as old > limit - half, so old + half never wraps.
-		if (num > 1073741823u - num2)
+		if (capacity > 1073741823u - half)
 		{
-			return @as;
+			return requested;
 		}
-		uint num4 = num2 + num;
-		if (num4 < @as)
+		uint grown = half + capacity;
+		if (grown < requested)
 		{
-			return @as;
+			return requested;
 		}
-		return num4;
+		return grown;
 	}
 
-	internal unsafe static void MoveRange(VectorBase* r, ObjectRef** @as, ObjectRef** by, ObjectRef** @do)
+	internal unsafe static void MoveRange(VectorBase* vector, ObjectRef** first, ObjectRef** last, ObjectRef** destination)
 	{
-		ben(@do, @as, (uint)((byte*)(void*)by - (byte*)(void*)@as));
+		CopyMemoryBlock(destination, first, (uint)((byte*)last - (byte*)first));
 	}
 
 	/// <summary>
 	/// Copies the byte span and returns the destination advanced by the number of whole 4-byte
 	/// elements copied. For example, 12 bytes advances 3 slots.
 	/// </summary>
-	internal unsafe static ObjectRef** MoveRangeEnd(VectorBase* r, ObjectRef** @as, ObjectRef** by, ObjectRef** @do)
+	internal unsafe static ObjectRef** MoveRangeEnd(VectorBase* vector, ObjectRef** first, ObjectRef** last, ObjectRef** destination)
 	{
-		int num = (int)((byte*)(void*)by - (byte*)(void*)@as);
-		ben(@do, @as, (uint)num);
-		return (ObjectRef**)((byte*)(void*)@do + (num >> 2) * 4);
+		int byteCount = (int)((byte*)last - (byte*)first);
+		CopyMemoryBlock(destination, first, (uint)byteCount);
+		return (ObjectRef**)((byte*)destination + (byteCount >> 2) * 4);
 	}
 
-	internal unsafe static uint MaxSize(VectorBase* r)
+	internal unsafe static uint MaxSize(VectorBase* vector)
 	{
 		return 1073741823u;
 	}
 
 	/// <summary>
 	/// Counts above 1073741823 go to apx before multiplying, which keeps count * 4 within a uint.
-	/// Blocks of 4096 bytes or more go through atp and smaller ones through atq. A count of zero
-	/// yields null and allocates nothing.
+	/// Blocks of 4096 bytes or more go through AllocateAlignedMemory and smaller ones through
+	/// AllocateHeapBlock. A count of zero yields null and allocates nothing.
 	/// </summary>
-	internal unsafe static ObjectRef** AllocateElements(SliceBase* r, uint @as)
+	internal unsafe static ObjectRef** AllocateElements(SliceBase* slice, uint count)
 	{
-		if (@as > 1073741823u)
+		if (count > 1073741823u)
 		{
 			apx();
 		}
-		uint num = @as * 4u;
+		uint byteCount = count * 4u;
 		void* ptr;
-		if (num >= 4096u)
+		if (byteCount >= 4096u)
 		{
-			ptr = atp(num);
+			ptr = AllocateAlignedMemory(byteCount);
 		}
-		else if (num != 0u)
+		else if (byteCount != 0u)
 		{
-			ptr = atq(num);
+			ptr = AllocateHeapBlock(byteCount);
 		}
 		else
 		{
@@ -382,9 +382,9 @@ internal partial class Module1
 		return (ObjectRef**)ptr;
 	}
 
-	internal unsafe static SliceBase* AsSliceSelf(SliceBase* r)
+	internal unsafe static SliceBase* AsSliceSelf(SliceBase* slice)
 	{
-		return r;
+		return slice;
 	}
 
 	/// <summary>
@@ -392,27 +392,27 @@ internal partial class Module1
 	/// Bytes are compared as unsigned.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool EqualsCString(StringBase* r, sbyte* @as)
+	internal unsafe static bool EqualsCString(StringBase* str, sbyte* text)
 	{
-		sbyte* ptr = @as;
+		sbyte* ptr = text;
 		while (*ptr != 0)
 		{
 			ptr++;
 		}
-		int length = (int)(ptr - @as);
-		sbyte* data = (sbyte*)(void*)r;
-		if (*(uint*)((byte*)r + 20) >= 16u)
+		int length = (int)(ptr - text);
+		sbyte* data = (sbyte*)str;
+		if (*(uint*)((byte*)str + 20) >= 16u)
 		{
-			data = *(sbyte**)(void*)r;
+			data = *(sbyte**)str;
 		}
-		uint size = *(uint*)((byte*)r + 16);
+		uint size = *(uint*)((byte*)str + 16);
 		if ((int)size != length)
 		{
 			return false;
 		}
 		for (uint i = 0u; i < size; i++)
 		{
-			if ((byte)data[i] != (byte)@as[i])
+			if ((byte)data[i] != (byte)text[i])
 			{
 				return false;
 			}
@@ -420,25 +420,25 @@ internal partial class Module1
 		return true;
 	}
 
-	internal unsafe static uint MaxLength(StringBase* r)
+	internal unsafe static uint MaxLength(StringBase* str)
 	{
 		return 2147483647u;
 	}
 
 	/// <summary>
-	/// Uses the same size split as element allocation: 4096 bytes or more through atp, smaller
-	/// through atq, and zero yields null.
+	/// Uses the same size split as element allocation: 4096 bytes or more through
+	/// AllocateAlignedMemory, smaller through AllocateHeapBlock, and zero yields null.
 	/// </summary>
-	internal unsafe static sbyte* AllocateChars(StringView* r, uint @as)
+	internal unsafe static sbyte* AllocateChars(StringView* view, uint size)
 	{
 		void* ptr;
-		if (@as >= 4096u)
+		if (size >= 4096u)
 		{
-			ptr = atp(@as);
+			ptr = AllocateAlignedMemory(size);
 		}
-		else if (@as != 0u)
+		else if (size != 0u)
 		{
-			ptr = atq(@as);
+			ptr = AllocateHeapBlock(size);
 		}
 		else
 		{
@@ -447,34 +447,34 @@ internal partial class Module1
 		return (sbyte*)ptr;
 	}
 
-	internal unsafe static StringView* AsViewSelf(StringView* r)
+	internal unsafe static StringView* AsViewSelf(StringView* view)
 	{
-		return r;
+		return view;
 	}
 
-	internal unsafe static SliceBase* AsSpanOf(VectorBase* r)
+	internal unsafe static SliceBase* AsSpanOf(VectorBase* vector)
 	{
-		return (SliceBase*)r;
+		return (SliceBase*)vector;
 	}
 
-	internal unsafe static void MoveRangeWith(VectorBase* r, ObjectRef** @as, ObjectRef** by, ObjectRef** @do, Comparer @if)
+	internal unsafe static void MoveRangeWith(VectorBase* vector, ObjectRef** first, ObjectRef** last, ObjectRef** destination, Comparer comparer)
 	{
-		ben(@do, @as, (uint)((byte*)(void*)by - (byte*)(void*)@as));
+		CopyMemoryBlock(destination, first, (uint)((byte*)last - (byte*)first));
 	}
 
-	internal unsafe static uint GetCount(VectorBase* r)
+	internal unsafe static uint GetCount(VectorBase* vector)
 	{
-		return (uint)(*(int*)((byte*)r + 8) - *(int*)r >> 2);
+		return (uint)(*(int*)((byte*)vector + 8) - *(int*)vector >> 2);
 	}
 
-	internal unsafe static uint MaxElements(SliceBase* r)
+	internal unsafe static uint MaxElements(SliceBase* slice)
 	{
 		return 1073741823u;
 	}
 
-	internal unsafe static StringView* AsStringView(StringBase* r)
+	internal unsafe static StringView* AsStringView(StringBase* str)
 	{
-		return (StringView*)r;
+		return (StringView*)str;
 	}
 
 	/// <summary>
@@ -482,107 +482,106 @@ internal partial class Module1
 	/// becomes 31. The old capacity grows by half, so 30 becomes 45. The larger of the two wins,
 	/// capped at the limit in the third argument.
 	/// </summary>
-	internal static uint ClampIndex(uint r, uint @as, uint by)
+	internal static uint CalculateStringCapacity(uint requested, uint oldCapacity, uint maxCapacity)
 	{
-		uint num4 = r | 0xFu;
-		if (num4 > by)
+		uint rounded = requested | 0xFu;
+		if (rounded > maxCapacity)
 		{
-			return by;
+			return maxCapacity;
 		}
-		uint num2 = @as >> 1;
+		uint half = oldCapacity >> 1;
 		// Written as a subtraction so that old + half cannot overflow.
-		if (@as > by - num2)
+		if (oldCapacity > maxCapacity - half)
 		{
-			return by;
+			return maxCapacity;
 		}
-		uint num = @as + num2;
-		if (num4 < num)
+		uint grown = oldCapacity + half;
+		if (rounded < grown)
 		{
-			return num;
+			return grown;
 		}
-		return num4;
+		return rounded;
 	}
 
-	internal unsafe static ShortString.ShortStringRecord* AsRecord(ShortString.ShortStringRecord* r)
+	internal unsafe static ShortString.ShortStringRecord* AsRecord(ShortString.ShortStringRecord* record)
 	{
-		return r;
+		return record;
 	}
 
-	internal unsafe static uint MaxViewSize(StringView* r)
+	internal unsafe static uint MaxViewSize(StringView* view)
 	{
 		return uint.MaxValue;
 	}
 
-	internal unsafe static SliceBase* AsSliceView(SpanBase* r)
+	internal unsafe static SliceBase* AsSliceView(SpanBase* span)
 	{
-		return (SliceBase*)r;
+		return (SliceBase*)span;
 	}
 
-	internal unsafe static StringView* AsMapSelf(MapBase* r)
+	internal unsafe static StringView* AsMapSelf(MapBase* map)
 	{
-		return (StringView*)r;
+		return (StringView*)map;
 	}
 
-	internal unsafe static void AssignRef(sbyte** r, sbyte** @as)
+	internal unsafe static void AssignRef(sbyte** destination, sbyte** source)
 	{
-		*(int*)r = *(int*)@as;
+		*(int*)destination = *(int*)source;
 	}
 
 	/// <summary>
 	/// The arguments are source begin, source end and destination. The result points just past the
 	/// last element copied.
 	/// </summary>
-	internal unsafe static ObjectRef** RelocateRange(ObjectRef** r, ObjectRef** @as, ObjectRef** by, SliceBase* @do)
+	internal unsafe static ObjectRef** RelocateRange(ObjectRef** first, ObjectRef** last, ObjectRef** destination, SliceBase* slice)
 	{
-		int num = (int)((byte*)(void*)@as - (byte*)(void*)r);
-		ben(by, r, (uint)num);
-		ObjectRef** result = (ObjectRef**)((byte*)(void*)by + (num >> 2) * 4);
-		return result;
+		int byteCount = (int)((byte*)last - (byte*)first);
+		CopyMemoryBlock(destination, first, (uint)byteCount);
+		return (ObjectRef**)((byte*)destination + (byteCount >> 2) * 4);
 	}
 
-	internal unsafe static ObjectRef** Dereference(ObjectRef*** r)
+	internal unsafe static ObjectRef** Dereference(ObjectRef*** pointer)
 	{
-		return *r;
+		return *pointer;
 	}
 
 	/// <summary>
 	/// On a tie the first pointer is returned.
 	/// </summary>
-	internal unsafe static uint* MinRef(uint* r, uint* @as)
+	internal unsafe static uint* MinRef(uint* left, uint* right)
 	{
-		if (*@as >= *r)
+		if (*right >= *left)
 		{
-			return r;
+			return left;
 		}
-		return @as;
+		return right;
 	}
 
 	/// <summary>
 	/// Converts an element count to bytes. Counts above 1073741823 go to apx before the shift, so
 	/// the shift cannot lose bits.
 	/// </summary>
-	internal static uint ToByteOffset(uint r)
+	internal static uint ToByteOffset(uint count)
 	{
-		if (r > 1073741823u)
+		if (count > 1073741823u)
 		{
 			apx();
 		}
-		return r << 2;
+		return count << 2;
 	}
 
 	/// <summary>
-	/// Uses the same size split: 4096 bytes or more through atp, smaller through atq, and zero
-	/// returns null.
+	/// Uses the same size split: 4096 bytes or more through AllocateAlignedMemory, smaller through
+	/// AllocateHeapBlock, and zero returns null.
 	/// </summary>
-	internal unsafe static void* AllocateAligned(uint r)
+	internal unsafe static void* AllocateAligned(uint size)
 	{
-		if (r >= 4096u)
+		if (size >= 4096u)
 		{
-			return atp(r);
+			return AllocateAlignedMemory(size);
 		}
-		if (r != 0u)
+		if (size != 0u)
 		{
-			return atq(r);
+			return AllocateHeapBlock(size);
 		}
 		return null;
 	}
@@ -592,15 +591,15 @@ internal partial class Module1
 	/// without touching either buffer.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool CompareBytes(sbyte* r, uint @as, sbyte* by, uint @do)
+	internal unsafe static bool CompareBytes(sbyte* left, uint leftLength, sbyte* right, uint rightLength)
 	{
-		if (@as != @do)
+		if (leftLength != rightLength)
 		{
 			return false;
 		}
-		for (uint i = 0u; i < @as; i++)
+		for (uint i = 0u; i < leftLength; i++)
 		{
-			if ((byte)r[i] != (byte)by[i])
+			if ((byte)left[i] != (byte)right[i])
 			{
 				return false;
 			}
@@ -608,8 +607,8 @@ internal partial class Module1
 		return true;
 	}
 
-	internal static uint Forward32(uint r)
+	internal static uint Forward32(uint value)
 	{
-		return r;
+		return value;
 	}
 }

@@ -39,7 +39,7 @@ internal partial class Module1 {
         // The byte count is the pointer difference cut to 32 bits. The destination is then
         // advanced by that same amount.
         uint byteCount = (uint)(int)((nint)last - (nint)first);
-        MergeMemoryBlocks((void*)destination, (void*)first, byteCount);
+        CopyMemoryBlock((void*)destination, (void*)first, byteCount);
         return (ObjectRef**)((int)byteCount + (nint)destination);
     }
     internal static unsafe void* AllocateAlignedMemory(uint size) {
@@ -86,9 +86,9 @@ internal partial class Module1 {
         HttpSessionContext session = (HttpSessionContext)gcHandle.Target;
         // The count is raised before the event handler runs, so the handler already sees this
         // packet counted.
-        session.bny = session.bny + 1;
+        session.PacketCount = session.PacketCount + 1;
         Pelvenia.FFMPEG.HTTPPacketEventArgs args = new Pelvenia.FFMPEG.HTTPPacketEventArgs((System.IntPtr)(void*)data, length, session.bnx);
-        session.__n077e89c42aad445d5f9a9cdc(args);
+        session.OnHTTPPacket(args);
         // Always reports the whole length back to the caller.
         return length;
     }

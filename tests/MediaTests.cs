@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using lZGUmnJTZO5Scsdn0v4XkWD;
+using Shutdown;
 using PacketEvents;
 using Pelvenia.FFMPEG;
 using Xunit;

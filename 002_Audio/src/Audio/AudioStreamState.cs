@@ -4,15 +4,15 @@ namespace Audio
 {
     unsafe class AudioStreamState
     {
-        public AVFormatContext* CodecParamsPtr;
+        public AVFormatContext* FormatContextPtr;
         public AVStream* FrameBufferPtr;
         /// <summary>
         /// Double pointer, so it can be passed where FFmpeg takes AVDictionary** and replaces the
         /// dictionary.
         /// </summary>
-        public AVDictionary** ChannelMapPtr;
+        public AVDictionary** OptionsPtr;
         public AVCodecContext* ResamplerPtr;
-        public AVCodec* FilterPtr;
+        public AVCodec* CodecPtr;
         public byte* DataBytePtr;
         public int ChannelCount;
         public int SampleRate;
@@ -31,11 +31,11 @@ namespace Audio
         /// </summary>
         public AudioStreamState()
         {
-            CodecParamsPtr = null;
+            FormatContextPtr = null;
             FrameBufferPtr = null;
-            ChannelMapPtr = null;
+            OptionsPtr = null;
             ResamplerPtr = null;
-            FilterPtr = null;
+            CodecPtr = null;
             DataBytePtr = null;
             ChannelCount = 0;
             FrameHandle = null;

@@ -9,13 +9,13 @@ namespace NativeHandles
     unsafe class NativeContext
     {
         public AVOutputFormat* FormatHandle;
-        public AVPacket* StreamHandle;
+        public AVPacket* PacketHandle;
         public int ActiveStreamIndex;
 
         public NativeContext()
         {
             FormatHandle = null;
-            StreamHandle = null;
+            PacketHandle = null;
             ActiveStreamIndex = 0;
         }
     }

@@ -8,9 +8,9 @@ namespace Streams
         public AVFormatContext* DemuxerPtr;
         public AVStream* StreamPtr;
         public AVPacket* PacketPtr;
-        public AVCodecContext* CodecPtr;
-        public AVCodec* ParserPtr;
-        public AVBitStreamFilterContext* ExtraDataPtr;
+        public AVCodecContext* CodecContextPtr;
+        public AVCodec* CodecPtr;
+        public AVBitStreamFilterContext* BitStreamFilterPtr;
         public int StreamIndex;
 
         public PacketStreamState()
@@ -18,9 +18,9 @@ namespace Streams
             DemuxerPtr = null;
             StreamPtr = null;
             PacketPtr = null;
+            CodecContextPtr = null;
             CodecPtr = null;
-            ParserPtr = null;
-            ExtraDataPtr = null;
+            BitStreamFilterPtr = null;
             // Zero is itself a valid stream index, so this does not mark an unset stream.
             StreamIndex = 0;
         }

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Runtime.CompilerServices;
 using System.Runtime.ConstrainedExecution;
 
-namespace lZGUmnJTZO5Scsdn0v4XkWD
+namespace Shutdown
 {
     /// <summary>
     /// Handlers run on domain unload or process exit; being a stack, the last registered runs

@@ -67,7 +67,7 @@ namespace Pelvenia.Security
         /// Holding a role named Administrator satisfies any requested role.
         /// </summary>
         public bool IsInRole(string role) =>
-            _isServiceAccount || _roles.Any(r => string.Equals(r.Name, "Administrator", StringComparison.CurrentCultureIgnoreCase) || string.Equals(r.Name, role, StringComparison.CurrentCultureIgnoreCase));
+            _isServiceAccount || _roles.Any(r => string.Equals(r.Name, Constants.AdministratorRole, StringComparison.CurrentCultureIgnoreCase) || string.Equals(r.Name, role, StringComparison.CurrentCultureIgnoreCase));
 
         public static void SetRoleProvider(IRolesProvider rolesProvider)
         {

@@ -273,30 +273,30 @@ namespace Pelvenia.Security
 
         public static Boolean RegisterDevice(String deviceName, String operatingSystem, String deviceToken)
         {
-            Boolean deviceAlreadyInDb = false;
+            Boolean deviceChanged = false;
             var devices = DeviceManager.GetDeviceList();
             var token = devices.FirstOrDefault(d => d.PushToken == deviceToken);
 
             if (token == null)
             {
                 token = new DeviceToken { Device = deviceName, OperatingSystem = operatingSystem, PushToken = deviceToken, PushEnabled = true, CreationDate = DateTime.Now };
-                deviceAlreadyInDb = true;
+                deviceChanged = true;
             }
             else
             {
                 if (token.PushEnabled == false)
                 {
                     token.PushEnabled = true;
-                    deviceAlreadyInDb = true;
+                    deviceChanged = true;
                 }
             }
 
-            if (deviceAlreadyInDb)
+            if (deviceChanged)
             {
                 DeviceManager.AddOrUpdateDevice(token);
                 StoreManager.Save();
             }
-            return deviceAlreadyInDb;
+            return deviceChanged;
         }
 
         public static Boolean UnregisterDevice(String deviceToken)
